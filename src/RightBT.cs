@@ -1,0 +1,33 @@
+using UnityEngine;
+
+[System.Serializable]
+public class RightBT : MonoBehaviour {
+    public int right;
+    public float sensitivity = 3;
+
+    public virtual void Update() {
+        // Reset every frame, so right only reflects touches that are active now.
+        right = 0;
+        {
+            Color normal = guiTexture.color;
+            normal.a = 0.2f;
+            guiTexture.color = normal;
+            Touch[] touches = Input.touches;
+            int i = 0;
+            int touchesLength = touches.Length;
+            for (; i < touchesLength; i++) {
+                Touch t = touches[i];
+                if (guiTexture.HitTest((Vector3) t.position)) {
+                    Color highlighted = guiTexture.color;
+                    highlighted.a = 0.75f;
+                    guiTexture.color = highlighted;
+                    // The value is cast to int, so it is 0 unless deltaTime times sensitivity
+                    // reaches 1. Example: 0.016 × 3 gives 0.
+                    right += (((int) (Time.deltaTime * sensitivity)));
+                }
+            }
+        }
+    }
+	
+	public virtual void Main() { }
+}
