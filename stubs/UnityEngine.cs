@@ -326,7 +326,7 @@ namespace UnityEngine {
         }
 
         internal static IEnumerable<GameObject> Active(IEnumerable<Transform> level = null) =>
-            (level ?? roots).Where(t => t.gameObject.activeSelf).SelectMany(t => Active(t.children).Prepend(t.gameObject)).ToList();
+            (level ?? roots).Where(t => t.gameObject.activeSelf).SelectMany(t => Active(t.children).Prepend(t.gameObject));
 
         static List<T> All<T>() => Active().SelectMany(g => g.components.OfType<T>()).ToList();
 
