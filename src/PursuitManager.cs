@@ -244,6 +244,7 @@ public class PursuitManager : MonoBehaviour {
     }
 
     public virtual void CarReversed(object reversedCarTag) {
+        if (gameEnded) return;
         EndGame();
         // The tag arrives as an object and is compared by value with object.Equals.
         if (object.Equals(reversedCarTag, "Player")) {
@@ -292,6 +293,7 @@ public class PursuitManager : MonoBehaviour {
     public virtual void ClosePauseWindow() {
         PauseWindow.SetActive(false);
         this.pauseWindowOpened = false;
+        Time.timeScale = 1;
     }
 
     public virtual IEnumerator BackHome() {

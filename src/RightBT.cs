@@ -2,7 +2,7 @@ using UnityEngine;
 
 [System.Serializable]
 public class RightBT : MonoBehaviour {
-    public int right;
+    public float right;
     public float sensitivity = 3;
 
     public virtual void Update() {
@@ -21,9 +21,7 @@ public class RightBT : MonoBehaviour {
                     Color highlighted = guiTexture.color;
                     highlighted.a = 0.75f;
                     guiTexture.color = highlighted;
-                    // The value is cast to int, so it is 0 unless deltaTime times sensitivity
-                    // reaches 1. Example: 0.016 × 3 gives 0.
-                    right += (((int) (Time.deltaTime * sensitivity)));
+                    right += Time.deltaTime * sensitivity;
                 }
             }
         }

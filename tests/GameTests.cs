@@ -102,9 +102,9 @@ public class GameTests {
     [Fact]
     public void ReversedPlayerLosesAndReversedThiefWins() {
         Start();
-        Do("wait 6", "CarReversed Player", "wait 3.1");
+        Do("wait 6", "CarReversed Player", "CarReversed AI", "wait 3.1");
         Assert.Equal("Fail", Get<TextMesh>("GameOverText").text);
-        Assert.False(Shown("ViewReplay"));
+        Assert.False(Shown("WellDone") || Shown("ViewReplay"));
         Start();
         Do("wait 6", "CarReversed AI", "wait 7");
         Assert.True(Shown("WellDone") && Shown("NextLevel") && Shown("ViewReplay"));
@@ -137,7 +137,7 @@ public class GameTests {
         Assert.Equal("00:29", Get<TextMesh>("TXTTime").text);
         Do("OpenPauseWindow", "ClosePauseWindow");
         Assert.False(Shown("PauseWindow"));
-        Assert.Equal(0, Time.timeScale);
+        Assert.Equal(1, Time.timeScale);
     }
 
     [Fact]
@@ -194,9 +194,9 @@ public class GameTests {
     public void RightButtonLightsAndCountsWhileTouched() {
         Start();
         RightBT button = Get<RightBT>("RightBT");
-        button.sensitivity = 50;
         Do("touch 750 50", "wait 0.02");
-        Assert.Equal((0.75f, 1), (button.guiTexture.color.a, button.right));
+        Assert.Equal(0.75f, button.guiTexture.color.a);
+        Assert.Equal(0.06f, button.right, 0.001f);
         Do("touch 10 10", "wait 0.02");
         Assert.Equal((0.2f, 0), (button.guiTexture.color.a, button.right));
     }
