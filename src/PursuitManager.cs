@@ -70,30 +70,30 @@ public class PursuitManager : MonoBehaviour {
         ThiefEscapeTime += (CurrentLevel * 1.25f);
         brakeZone = GameObject.FindGameObjectsWithTag("BrakeZone");
         {
-            var _a = 0;
-            for (; _a < brakeZone.Length; _a++) {
-                ((brakeZone[_a].GetComponent(typeof(MeshRenderer))) as MeshRenderer).active = false;
+            var i = 0;
+            for (; i < brakeZone.Length; i++) {
+                ((brakeZone[i].GetComponent(typeof(MeshRenderer))) as MeshRenderer).active = false;
             }
         }
         CivilesCars = GameObject.FindGameObjectsWithTag("CivileCarStart");
         {
-            var _b = 0;
-            for (; _b < CivilesCars.Length; _b++) {
+            var i = 0;
+            for (; i < CivilesCars.Length; i++) {
                 // Random.Range with ints excludes the upper bound, so with the default of 3 only
                 // Civile_1 and Civile_2 are spawned.
-                int UC = Random.Range(1, NombrevoitureCivile);
-                GameObject CVL = (GameObject) Instantiate((Resources.Load(("Civile_" + UC), typeof(GameObject)) as GameObject));
-                CVL.transform.position = CivilesCars[_b].transform.position;
-                CVL.transform.rotation = CivilesCars[_b].transform.rotation;
-                CivilesCars[_b].gameObject.SetActive(false);
+                int civileNumber = Random.Range(1, NombrevoitureCivile);
+                GameObject civileCar = (GameObject) Instantiate((Resources.Load(("Civile_" + civileNumber), typeof(GameObject)) as GameObject));
+                civileCar.transform.position = CivilesCars[i].transform.position;
+                civileCar.transform.rotation = CivilesCars[i].transform.rotation;
+                CivilesCars[i].gameObject.SetActive(false);
             }
         }
         GameObject[] Arrivee = null;
         Arrivee = GameObject.FindGameObjectsWithTag("Arrivee");
         {
-            int ToBeRemoved;
-            for (ToBeRemoved = 0; ToBeRemoved < Arrivee.Length; ToBeRemoved++) {
-                ((Arrivee[ToBeRemoved].GetComponent(typeof(MeshRenderer)) as MeshRenderer)).active = false;
+            int i;
+            for (i = 0; i < Arrivee.Length; i++) {
+                ((Arrivee[i].GetComponent(typeof(MeshRenderer)) as MeshRenderer)).active = false;
             }
         }
         Debug.Log(("CurrentCopCar" + CurrentCopCar));
