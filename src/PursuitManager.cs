@@ -69,32 +69,22 @@ public class PursuitManager : MonoBehaviour {
         enemyenergy += (CurrentLevel * 2);
         ThiefEscapeTime += (CurrentLevel * 1.25f);
         brakeZone = GameObject.FindGameObjectsWithTag("BrakeZone");
-        {
-            var i = 0;
-            for (; i < brakeZone.Length; i++) {
-                ((brakeZone[i].GetComponent(typeof(MeshRenderer))) as MeshRenderer).active = false;
-            }
+        for (var i = 0; i < brakeZone.Length; i++) {
+            ((brakeZone[i].GetComponent(typeof(MeshRenderer))) as MeshRenderer).active = false;
         }
         CivilesCars = GameObject.FindGameObjectsWithTag("CivileCarStart");
-        {
-            var i = 0;
-            for (; i < CivilesCars.Length; i++) {
-                // Random.Range with ints excludes the upper bound, so with the default of 3 only
-                // Civile_1 and Civile_2 are spawned.
-                int civileNumber = Random.Range(1, NombrevoitureCivile);
-                GameObject civileCar = (GameObject) Instantiate((Resources.Load(("Civile_" + civileNumber), typeof(GameObject)) as GameObject));
-                civileCar.transform.position = CivilesCars[i].transform.position;
-                civileCar.transform.rotation = CivilesCars[i].transform.rotation;
-                CivilesCars[i].gameObject.SetActive(false);
-            }
+        for (var i = 0; i < CivilesCars.Length; i++) {
+            // Random.Range with ints excludes the upper bound, so with the default of 3 only
+            // Civile_1 and Civile_2 are spawned.
+            int civileNumber = Random.Range(1, NombrevoitureCivile);
+            GameObject civileCar = (GameObject) Instantiate((Resources.Load(("Civile_" + civileNumber), typeof(GameObject)) as GameObject));
+            civileCar.transform.position = CivilesCars[i].transform.position;
+            civileCar.transform.rotation = CivilesCars[i].transform.rotation;
+            CivilesCars[i].gameObject.SetActive(false);
         }
-        GameObject[] Arrivee = null;
-        Arrivee = GameObject.FindGameObjectsWithTag("Arrivee");
-        {
-            int i;
-            for (i = 0; i < Arrivee.Length; i++) {
-                ((Arrivee[i].GetComponent(typeof(MeshRenderer)) as MeshRenderer)).active = false;
-            }
+        GameObject[] Arrivee = GameObject.FindGameObjectsWithTag("Arrivee");
+        for (var i = 0; i < Arrivee.Length; i++) {
+            ((Arrivee[i].GetComponent(typeof(MeshRenderer)) as MeshRenderer)).active = false;
         }
         Debug.Log(("CurrentCopCar" + CurrentCopCar));
         PoliceCar = (GameObject) Instantiate((Resources.Load(("Police_" + CurrentCopCar), typeof(GameObject)) as GameObject));

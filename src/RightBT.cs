@@ -8,21 +8,15 @@ public class RightBT : MonoBehaviour {
     public virtual void Update() {
         // Reset every frame, so right only reflects touches that are active now.
         right = 0;
-        {
-            Color normal = guiTexture.color;
-            normal.a = 0.2f;
-            guiTexture.color = normal;
-            Touch[] touches = Input.touches;
-            int i = 0;
-            int touchesLength = touches.Length;
-            for (; i < touchesLength; i++) {
-                Touch t = touches[i];
-                if (guiTexture.HitTest((Vector3) t.position)) {
-                    Color highlighted = guiTexture.color;
-                    highlighted.a = 0.75f;
-                    guiTexture.color = highlighted;
-                    right += Time.deltaTime * sensitivity;
-                }
+        Color normal = guiTexture.color;
+        normal.a = 0.2f;
+        guiTexture.color = normal;
+        foreach (Touch t in Input.touches) {
+            if (guiTexture.HitTest(t.position)) {
+                Color highlighted = guiTexture.color;
+                highlighted.a = 0.75f;
+                guiTexture.color = highlighted;
+                right += Time.deltaTime * sensitivity;
             }
         }
     }
