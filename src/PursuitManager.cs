@@ -86,7 +86,7 @@ public class PursuitManager : MonoBehaviour {
         for (var i = 0; i < Arrivee.Length; i++) {
             ((Arrivee[i].GetComponent(typeof(MeshRenderer)) as MeshRenderer)).active = false;
         }
-        Debug.Log(("CurrentCopCar" + CurrentCopCar));
+        Debug.Log("CurrentCopCar" + CurrentCopCar);
         PoliceCar = (GameObject) Instantiate((Resources.Load(("Police_" + CurrentCopCar), typeof(GameObject)) as GameObject));
         // Renamed so the GameObject.Find("Police") lookup on the next line finds this instance.
         PoliceCar.name = "Police";
@@ -116,7 +116,7 @@ public class PursuitManager : MonoBehaviour {
     public virtual void Clock() {
         int minutes = GameTime / 60;
         int secondes = GameTime % 60;
-        TXTTime.text = (((((((minutes >= 10 ? "" : "0") + minutes) + ":") + (secondes >= 10 ? "" : "0")) + secondes)));
+        TXTTime.text = (minutes >= 10 ? "" : "0") + minutes + ":" + (secondes >= 10 ? "" : "0") + secondes;
         // CancelInvoke stops further ticks. EndGame also returns early once gameEnded is set, so a
         // second pass cannot run it twice.
         if (GameTime < 1) {
@@ -131,11 +131,11 @@ public class PursuitManager : MonoBehaviour {
         CountdownWindow.gameObject.SetActive(true);
         CompteARebourTXT.gameObject.SetActive(true);
         yield return new WaitForSeconds(1);
-        CompteARebourTXT.text = System.Convert.ToString(3);
+        CompteARebourTXT.text = "3";
         yield return new WaitForSeconds(1);
-        CompteARebourTXT.text = System.Convert.ToString(2);
+        CompteARebourTXT.text = "2";
         yield return new WaitForSeconds(1);
-        CompteARebourTXT.text = System.Convert.ToString(1);
+        CompteARebourTXT.text = "1";
         yield return new WaitForSeconds(1);
         CompteARebourTXT.text = "GO !";
         // Driving is enabled on GO, but the clock starts one second later.
@@ -185,16 +185,16 @@ public class PursuitManager : MonoBehaviour {
                 GameObject.Find("ControlesBT").gameObject.SetActive(false);
                 GameObject.Find("ScreenShotMaker").SendMessage("OnSaveScreenshotPress");
                 GetItOne.gameObject.SetActive(true);
-                Transform explosion = (Transform) Instantiate(ExplosionPrefab, voleur.transform.position, Quaternion.identity);
+                Instantiate(ExplosionPrefab, voleur.position, Quaternion.identity);
                 yield return new WaitForSeconds(0.25f);
                 GetItOne.gameObject.SetActive(false);
                 FlashBlanc.gameObject.SetActive(true);
 
-                Transform explosion2 = (Transform) Instantiate(ExplosionPrefab, voleur.transform.position, Quaternion.identity);
+                Instantiate(ExplosionPrefab, voleur.position, Quaternion.identity);
                 yield return new WaitForSeconds(0.25f);
-                Transform explosion3 = (Transform) Instantiate(ExplosionPrefab, voleur.transform.position, Quaternion.identity);
+                Instantiate(ExplosionPrefab, voleur.position, Quaternion.identity);
                 yield return new WaitForSeconds(0.5f);
-                Transform explosion4 = (Transform) Instantiate(ExplosionPrefab, voleur.transform.position, Quaternion.identity);
+                Instantiate(ExplosionPrefab, voleur.position, Quaternion.identity);
                 yield return new WaitForSeconds(0.25f);
                 StartCoroutine(OpenEndgameWindow(true, string.Empty));
                 pola.gameObject.SetActive(true);
@@ -319,14 +319,14 @@ public class PursuitManager : MonoBehaviour {
         this.pauseWindowOpened = !this.pauseWindowOpened;
         PauseWindow.SetActive(this.pauseWindowOpened);
         // This toggles, so calling it while open closes the window and resumes time.
-        Time.timeScale = ((this.pauseWindowOpened ? 0 : 1));
+        Time.timeScale = this.pauseWindowOpened ? 0 : 1;
     }
 
     public virtual void CalculateScore() {
         // 1 Star: 15%-29%
         // 2 Stars: 30%-44%
         // 3 Stars: 45%-100%
-        float percentageTimeRemaining = ((GameTime / ThiefEscapeTime) * 100);
+        float percentageTimeRemaining = GameTime / ThiefEscapeTime * 100;
         score = ((15 > percentageTimeRemaining || percentageTimeRemaining >= 30 ? (30 > percentageTimeRemaining || percentageTimeRemaining >= 45 ? (45 > percentageTimeRemaining ? 0 : 3) : 2) : 1));
     }
 
